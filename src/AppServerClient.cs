@@ -51,10 +51,15 @@ namespace AppServerBridge
 
         /// <summary>
         /// Both values are kept so InicializaServer can rebuild an identical channel later. The
-        /// former channel is replaced here, not closed.
+        /// former channel is aborted and replaced here.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
+            IClientChannel anterior = this.com as IClientChannel;
+            if (anterior != null)
+            {
+                anterior.Abort();
+            }
             g_valueA = valueA;
             g_valueB = valueB;
             ServiceWrapper<ServiceReference.IAppServerWcf> serviceWrapper = new ServiceWrapper<ServiceReference.IAppServerWcf>(valueA, valueB);
@@ -68,8 +73,10 @@ namespace AppServerBridge
         #region Members of Midas.IAppServer
 
         /// <summary>
-        /// A lost connection or a timeout leads to one reconnect and one retry, and nothing guards
-        /// the retry. A second failure escapes as the raw WCF exception, not as a COMException.
+        /// A lost connection leads to one reconnect and one retry, and nothing guards the retry. A
+        /// second failure escapes as the raw WCF exception, not as a COMException. A timeout also
+        /// reconnects, but is raised and not retried, since the server may already have applied the
+        /// updates.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -102,12 +109,7 @@ namespace AppServerBridge
             catch (System.TimeoutException timeoutEx)
             {
                 this.InicializaServer();
-                ret = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (ret == null)
-                {
-                    return DBNull.Value;
-                }
-                return ret;
+                throw new COMException(timeoutEx.GetType().FullName + Message);
             }
             catch (Exception e)
             {
@@ -540,8 +542,9 @@ namespace AppServerBridge
         }
 
         /// <summary>
-        /// A cast failure falls into the general catch. The cast is repeated in each retry branch
-        /// because dataIN is not definitely assigned there.
+        /// A cast failure falls into the general catch. The cast is repeated in the retry branch
+        /// because dataIN is not definitely assigned there. A timeout reconnects but is raised and
+        /// not retried, since the server may already have run the statement.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -571,10 +574,7 @@ namespace AppServerBridge
             catch (System.TimeoutException timeoutEx)
             {
                 this.InicializaServer();
-                dataIN = (object[])pDataIN;
-                retorno = com.EjecutarSQL(dataIN, out dataOUT, out pStError);
-                pDataOUT = dataOUT;
-                return retorno;
+                throw new COMException(timeoutEx.GetType().FullName + "  " + Message);
             }
             catch (Exception e)
             {
@@ -588,7 +588,7 @@ namespace AppServerBridge
 
         /// <summary>
         /// A faulted channel cannot be closed cleanly, so it is aborted. Otherwise it is closed,
-        /// and Close can itself throw.
+        /// and if Close throws, the channel is aborted and the exception passed on.
         /// </summary>
         public void Dispose()
         {
@@ -603,7 +603,15 @@ namespace AppServerBridge
                 }
                 else
                 {
-                    client.Close();
+                    try
+                    {
+                        client.Close();
+                    }
+                    catch (Exception)
+                    {
+                        client.Abort();
+                        throw;
+                    }
                 }
             }
         }

@@ -195,9 +195,15 @@ namespace AppServerBridge.Tests
             object parametros = DBNull.Value;
             string registro = Registro(() => Assert.Equal(new byte[] { 9 }, proveedor.AS_GetRecords("Reconexion", -1, out cuenta, 0, "", ref parametros, ref propietario)));
             Assert.Contains("ProgramLogin({\"ana\", \"clave\"})", registro);
+            // After a timeout the server may already have run a write, so it is raised, not resent.
             PerderConexion();
+            registro = Registro(() => Assert.EndsWith(Inactividad, Assert.Throws<COMException>(() => cliente.EjecutarSQL(new object[] { "SELECT 1" }, out datos, out error)).Message));
+            Assert.Contains("ProgramLogin({\"ana\", \"clave\"})", registro);
+            Assert.DoesNotContain("EjecutarSQL", registro);
             Assert.Equal(0, cliente.EjecutarSQL(new object[] { "SELECT 1" }, out datos, out error));
             Assert.Equal(new object[] { null, "SELECT 1" }, datos);
+            PerderConexion();
+            Assert.DoesNotContain("AS_ApplyUpdates", Registro(() => Assert.Throws<COMException>(() => proveedor.AS_ApplyUpdates("Reconexion", new byte[] { 8 }, 0, out cuenta, ref propietario))));
         }
 
         [Fact]
