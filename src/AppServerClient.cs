@@ -16,7 +16,7 @@ namespace AppServerBridge
     [ProgId("KNmSrcrpBD.KNmSrcrp")]
     public class AppServerClient : IAppServerClient, Midas.IAppServer, IDisposable
     {
-        ServiceReference.IAppServerWcf com;
+        ServiceReference.IAppServerWcf canal;
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
@@ -55,7 +55,7 @@ namespace AppServerBridge
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
-            IClientChannel anterior = this.com as IClientChannel;
+            IClientChannel anterior = this.canal as IClientChannel;
             if (anterior != null)
             {
                 anterior.Abort();
@@ -63,7 +63,7 @@ namespace AppServerBridge
             g_valueA = valueA;
             g_valueB = valueB;
             ServiceWrapper<ServiceReference.IAppServerWcf> serviceWrapper = new ServiceWrapper<ServiceReference.IAppServerWcf>(valueA, valueB);
-            com = serviceWrapper.Channel;
+            canal = serviceWrapper.Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
@@ -83,7 +83,7 @@ namespace AppServerBridge
             object ret;
             try
             {
-                ret = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                ret = canal.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // A null result is handed back as DBNull so the COM caller receives an empty
                 // variant rather than a null reference.
                 if (ret == null)
@@ -99,7 +99,7 @@ namespace AppServerBridge
             catch (CommunicationException e)
             {
                 this.InicializaServer();
-                ret = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                ret = canal.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (ret == null)
                 {
                     return DBNull.Value;
@@ -151,7 +151,7 @@ namespace AppServerBridge
             object ret;
             try
             {
-                ret = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref p, ref OwnerData);
+                ret = canal.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref p, ref OwnerData);
                 // Params is always reset to "" after a successful call, so any values the service
                 // returns through p do not reach the COM caller.
                 Params = "";
@@ -164,14 +164,14 @@ namespace AppServerBridge
             catch (CommunicationException e)
             {
                 this.InicializaServer();
-                ret = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref p, ref OwnerData);
+                ret = canal.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref p, ref OwnerData);
                 Params = "";
                 return ret;
             }
             catch (System.TimeoutException timeoutEx)
             {
                 this.InicializaServer();
-                ret = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref p, ref OwnerData);
+                ret = canal.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref p, ref OwnerData);
                 Params = "";
                 return ret;
             }
@@ -201,7 +201,7 @@ namespace AppServerBridge
             object ret;
             try
             {
-                ret = com.AS_DataRequest(ProviderName, dataArreglo);
+                ret = canal.AS_DataRequest(ProviderName, dataArreglo);
                 return ret;
             }
             catch (FaultException e)
@@ -211,7 +211,7 @@ namespace AppServerBridge
             catch (CommunicationException e)
             {
                 this.InicializaServer();
-                ret = com.AS_DataRequest(ProviderName, dataArreglo);
+                ret = canal.AS_DataRequest(ProviderName, dataArreglo);
                 return ret;
             }
             catch (System.TimeoutException timeoutEx)
@@ -228,7 +228,7 @@ namespace AppServerBridge
         {
             try
             {
-                return com.AS_GetProviderNames();
+                return canal.AS_GetProviderNames();
             }
             catch (FaultException e)
             {
@@ -237,7 +237,7 @@ namespace AppServerBridge
             catch (CommunicationException e)
             {
                 this.InicializaServer();
-                return com.AS_GetProviderNames();
+                return canal.AS_GetProviderNames();
             }
             catch (System.TimeoutException timeoutEx)
             {
@@ -253,7 +253,7 @@ namespace AppServerBridge
         {
             try
             {
-                return com.AS_GetParams(ProviderName, ref OwnerData);
+                return canal.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (FaultException e)
             {
@@ -262,7 +262,7 @@ namespace AppServerBridge
             catch (CommunicationException e)
             {
                 this.InicializaServer();
-                return com.AS_GetParams(ProviderName, ref OwnerData);
+                return canal.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (System.TimeoutException timeoutEx)
             {
@@ -278,7 +278,7 @@ namespace AppServerBridge
         {
             try
             {
-                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+                return canal.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (FaultException e)
             {
@@ -287,7 +287,7 @@ namespace AppServerBridge
             catch (CommunicationException e)
             {
                 this.InicializaServer();
-                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+                return canal.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (System.TimeoutException timeoutEx)
             {
@@ -306,7 +306,7 @@ namespace AppServerBridge
         {
             try
             {
-                com.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
+                canal.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
             }
             catch (FaultException e)
             {
@@ -343,7 +343,7 @@ namespace AppServerBridge
                 object[] dataIN = (object[])p_data_in;
                 object[] dataOUT;
 
-                var retorno = com.ProgramLogin(dataIN, out dataOUT, out p_txtError);
+                var retorno = canal.ProgramLogin(dataIN, out dataOUT, out p_txtError);
                 p_data_out = dataOUT;
                 return retorno;
             }
@@ -390,7 +390,7 @@ namespace AppServerBridge
             try
             {
                 object[] dataOUT;
-                var retorno = com.Generic(dataIN, out dataOUT);
+                var retorno = canal.Generic(dataIN, out dataOUT);
                 pDataOUT = dataOUT;
                 return retorno;
             }
@@ -416,7 +416,7 @@ namespace AppServerBridge
         {
             try
             {
-                return com.BuscarFechaServidor();
+                return canal.BuscarFechaServidor();
             }
             catch (FaultException e)
             {
@@ -442,7 +442,7 @@ namespace AppServerBridge
         {
             try
             {
-                com.ActualizarSalidas(pStCodProg);
+                canal.ActualizarSalidas(pStCodProg);
             }
             catch (FaultException e)
             {
@@ -468,7 +468,7 @@ namespace AppServerBridge
             {
                 object[] arrPrograma = (object[])pArrPrograma;
                 object[] dataOut;
-                com.BuscarPathProgramaArreglo(arrPrograma, pStParams, pStTipUsua, pStCodUsua, out dataOut);
+                canal.BuscarPathProgramaArreglo(arrPrograma, pStParams, pStTipUsua, pStCodUsua, out dataOut);
                 pDataOUT = dataOut;
             }
             catch (FaultException e)
@@ -495,7 +495,7 @@ namespace AppServerBridge
             try
             {
                 object[] dataIN = (object[])pDataIN;
-                var retorno = com.GenerarRMT(dataIN);
+                var retorno = canal.GenerarRMT(dataIN);
                 return retorno;
             }
             catch (FaultException e)
@@ -521,7 +521,7 @@ namespace AppServerBridge
             try
             {
                 object[] dataIN = (object[])pDataIN;
-                com.AsignaEmpresa(dataIN);
+                canal.AsignaEmpresa(dataIN);
             }
             catch (FaultException e)
             {
@@ -555,7 +555,7 @@ namespace AppServerBridge
             try
             {
                 dataIN = (object[])pDataIN;
-                retorno = com.EjecutarSQL(dataIN, out dataOUT, out pStError);
+                retorno = canal.EjecutarSQL(dataIN, out dataOUT, out pStError);
                 pDataOUT = dataOUT;
                 return retorno;
             }
@@ -567,7 +567,7 @@ namespace AppServerBridge
             {
                 this.InicializaServer();
                 dataIN = (object[])pDataIN;
-                retorno = com.EjecutarSQL(dataIN, out dataOUT, out pStError);
+                retorno = canal.EjecutarSQL(dataIN, out dataOUT, out pStError);
                 pDataOUT = dataOUT;
                 return retorno;
             }
@@ -594,7 +594,7 @@ namespace AppServerBridge
         {
             // The channel object implements IClientChannel. If Set_Appserver was never called, the
             // field is null and nothing is done.
-            IClientChannel client = this.com as IClientChannel;
+            IClientChannel client = this.canal as IClientChannel;
             if (client != null)
             {
                 if (client.State == CommunicationState.Faulted)
