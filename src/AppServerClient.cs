@@ -26,7 +26,7 @@ namespace AppServerBridge
         /// Used as the text of the COMException for timeouts and, in most members, lost
         /// connections, in place of the exception's own message.
         /// </summary>
-        private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        private string MensajeInactividad = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
     
         public AppServerClient()
         {
@@ -109,7 +109,7 @@ namespace AppServerBridge
             catch (System.TimeoutException timeoutEx)
             {
                 this.InicializaServer();
-                throw new COMException(timeoutEx.GetType().FullName + Message);
+                throw new COMException(timeoutEx.GetType().FullName + MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -216,7 +216,7 @@ namespace AppServerBridge
             }
             catch (System.TimeoutException timeoutEx)
             {
-                throw new COMException(timeoutEx.GetType().FullName + Message);
+                throw new COMException(timeoutEx.GetType().FullName + MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -241,7 +241,7 @@ namespace AppServerBridge
             }
             catch (System.TimeoutException timeoutEx)
             {
-                throw new COMException(timeoutEx.GetType().FullName + Message);
+                throw new COMException(timeoutEx.GetType().FullName + MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -266,7 +266,7 @@ namespace AppServerBridge
             }
             catch (System.TimeoutException timeoutEx)
             {
-                throw new COMException(timeoutEx.GetType().FullName + Message);
+                throw new COMException(timeoutEx.GetType().FullName + MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -291,7 +291,7 @@ namespace AppServerBridge
             }
             catch (System.TimeoutException timeoutEx)
             {
-                throw new COMException(timeoutEx.GetType().FullName + Message);
+                throw new COMException(timeoutEx.GetType().FullName + MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -318,7 +318,7 @@ namespace AppServerBridge
             }
             catch (System.TimeoutException timeoutEx)
             {
-                throw new COMException(timeoutEx.GetType().FullName + Message);
+                throw new COMException(timeoutEx.GetType().FullName + MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -400,11 +400,11 @@ namespace AppServerBridge
             }
             catch (CommunicationException e)
             {
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + MensajeInactividad);
             }
             catch (System.TimeoutException timeoutEx)
             {
-                throw new COMException(timeoutEx.GetType().FullName + Message);
+                throw new COMException(timeoutEx.GetType().FullName + MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -426,11 +426,11 @@ namespace AppServerBridge
             {
                 // These handlers put two spaces between the type name and the message, while the
                 // provider methods above put none.
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (System.TimeoutException timeoutEx)
             {
-                throw new COMException(timeoutEx.GetType().FullName + "  " + Message);
+                throw new COMException(timeoutEx.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -450,11 +450,11 @@ namespace AppServerBridge
             }
             catch (CommunicationException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (System.TimeoutException timeoutEx)
             {
-                throw new COMException(timeoutEx.GetType().FullName + "  " + Message);
+                throw new COMException(timeoutEx.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -477,11 +477,11 @@ namespace AppServerBridge
             }
             catch (CommunicationException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (System.TimeoutException timeoutEx)
             {
-                throw new COMException(timeoutEx.GetType().FullName + "  " + Message);
+                throw new COMException(timeoutEx.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -504,11 +504,11 @@ namespace AppServerBridge
             }
             catch (CommunicationException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (System.TimeoutException timeoutEx)
             {
-                throw new COMException(timeoutEx.GetType().FullName + "  " + Message);
+                throw new COMException(timeoutEx.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -529,11 +529,11 @@ namespace AppServerBridge
             }
             catch (CommunicationException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (System.TimeoutException timeoutEx)
             {
-                throw new COMException(timeoutEx.GetType().FullName + "  " + Message);
+                throw new COMException(timeoutEx.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -574,7 +574,7 @@ namespace AppServerBridge
             catch (System.TimeoutException timeoutEx)
             {
                 this.InicializaServer();
-                throw new COMException(timeoutEx.GetType().FullName + "  " + Message);
+                throw new COMException(timeoutEx.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception e)
             {
