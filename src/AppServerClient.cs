@@ -198,11 +198,9 @@ namespace AppServerBridge
                 dataArreglo[0] = "";
             }
 
-            object ret;
             try
             {
-                ret = canal.AS_DataRequest(ProviderName, dataArreglo);
-                return ret;
+                return canal.AS_DataRequest(ProviderName, dataArreglo);
             }
             catch (FaultException e)
             {
@@ -211,8 +209,7 @@ namespace AppServerBridge
             catch (CommunicationException e)
             {
                 this.InicializaServer();
-                ret = canal.AS_DataRequest(ProviderName, dataArreglo);
-                return ret;
+                return canal.AS_DataRequest(ProviderName, dataArreglo);
             }
             catch (System.TimeoutException timeoutEx)
             {
@@ -495,8 +492,7 @@ namespace AppServerBridge
             try
             {
                 object[] dataIN = (object[])pDataIN;
-                var retorno = canal.GenerarRMT(dataIN);
-                return retorno;
+                return canal.GenerarRMT(dataIN);
             }
             catch (FaultException e)
             {
